@@ -256,11 +256,8 @@ public class Map : MonoBehaviour
 
         _level = level;
 
-        // This uses 2^level while the coordinate helpers use 2^(level-1), so the anchor lands at
-        // twice the offset WorldToMapPoint gives.
-        var backToCenter = scale * TileSize / _sceneSize * (center- _sceneCenterPosition);
-        // World z maps to map y; world y is dropped.
-        _mapAnchor.transform.localPosition = new Vector3(-backToCenter.x, -backToCenter.z, 0);
+        // The anchor sits at the negated map point, as in PanTo, so center ends up at the view center.
+        _mapAnchor.transform.localPosition = -WorldToMapPoint(center);
 
         foreach (var tl in _tileLayerList)
         {
@@ -419,6 +416,11 @@ public class Map : MonoBehaviour
                 _level = level;
                 Refresh();
 
+                if (MapLevelChanged != null)
+                {
+                    MapLevelChanged();
+                }
+
                 NGUITools.Destroy(tweenOfTL);
             }));
         }
@@ -431,10 +433,6 @@ public class Map : MonoBehaviour
             {
                 var scaleFactor = Mathf.Pow(2, level - _level);
                 _mapAnchor.transform.localPosition *= scaleFactor;
-                foreach (var marker in _markerLayersNode.GetComponentsInChildren<MapMarker>(true))
-                {
-                    marker.transform.localPosition *= scaleFactor;
-                }
                 foreach (var marker in _markerLayersNode.GetComponentsInChildren<MapMarker>(true))
                 {
                     marker.transform.localPosition *= scaleFactor;

@@ -30,11 +30,15 @@ public class MapMarker : MonoBehaviour
         set
         {
             // Going through the new layer's AddMarker parents the marker and adds it to that
-            // layer's list.
+            // layer's list. The old layer lets it go first, and the new one is set before
+            // AddMarker runs, so AddMarker does not set it again.
             if (value != null && value != _layer)
             {
                 var active = this.gameObject.activeSelf;
                 var enable = this.enabled;
+                if (_layer != null)
+                    _layer.RemoveMarker(this, false);
+                _layer = value;
                 value.AddMarker(this);
                 //必须在父级确定之后才能设置活动状态
                 if (active && enable)

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 /// </summary>
 public class MarkerLayer : BaseLayer
 {
-    private int _level;
-
     private List<MapMarker> _markerList = new List<MapMarker>();
 
     #region 添加标注
@@ -52,15 +50,11 @@ public class MarkerLayer : BaseLayer
     {
         if (marker != null)
         {
-            // A marker already on another layer is removed from that layer (deactivated, not
-            // destroyed) and its Layer value stays the same.
-            if (marker.Layer == null || marker.Layer == this)
+            // A marker on another layer moves here: its Layer setter removes it from that layer
+            // (deactivated, not destroyed).
+            if (marker.Layer != this)
             {
                 marker.Layer = this;
-            }
-            else
-            {
-                marker.Layer.RemoveMarker(marker, false);
             }
             if (!_markerList.Contains(marker))
             {
@@ -103,15 +97,23 @@ public class MarkerLayer : BaseLayer
     #endregion
 
     /// <summary>
+    /// 设置显示
+    /// </summary>
+    public override void Show()
+    {
+        base.Show();
+        Refresh();
+    }
+
+    /// <summary>
     /// 刷新
     /// </summary>
     public void Refresh()
     {
-        // _level is never assigned, so this stays 0 and the factor is 2^Owner.Level.
-        var scaleFactor = Mathf.Pow(2, Owner.Level - _level);
+        // Each marker goes back to its world point at the map's current level.
         foreach (var marker in _markerList)
         {
-            marker.transform.localPosition *= scaleFactor;
+            marker.transform.localPosition = Owner.WorldToMapPoint(marker.WorldPosition);
         }
     }
 }

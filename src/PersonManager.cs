@@ -472,9 +472,7 @@ public class PersonManager : MonoBehaviour
                     // Starts at the hide distance so the camera visibly moves outward from the
                     // head when blending.
                     _cameraController.Distance = _hideMeshDistance;
-                    // The blend target is 3, not _thirdDistance; the immediate path uses
-                    // _thirdDistance.
-                    _cameraController.SmoothToDistance(3);
+                    _cameraController.SmoothToDistance(_thirdDistance);
                 }
                 break;
         }

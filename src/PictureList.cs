@@ -8,7 +8,9 @@ using System.Collections.Generic;
 /// </summary>
 public class PictureList : MonoBehaviour
 {
+    [SerializeField]
     private GameObject _leftButton;
+    [SerializeField]
     private GameObject _rightButton;
     private UICenterOnChild _centerOnChild;
 
@@ -34,8 +36,7 @@ public class PictureList : MonoBehaviour
         UITexture picItem = _centerOnChild.centeredObject.GetComponent<UITexture>();
         if (!picItem)
             return;
-        // Left arrow hides on the first child and right arrow on the last. _leftButton and
-        // _rightButton are never assigned here, so they must be set before a move finishes.
+        // Left arrow hides on the first child and right arrow on the last.
         if( picItem.gameObject ==_centerOnChild.transform.GetChild(0).gameObject) _leftButton.SetActive(false);
         else  _leftButton.SetActive(true);
 
@@ -49,6 +50,7 @@ public class PictureList : MonoBehaviour
         LoadController.Instance.Load(LoadController.BasePath + _texturePaths[Convert.ToInt32(picItem.name.Substring(4))],
             (o) =>
             {
+                picItem.mainTexture = o as Texture;
             },
             (t) =>
             {

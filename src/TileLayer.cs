@@ -117,12 +117,12 @@ public class TileLayer : BaseLayer
         Vector3 mapPos = -Owner.MapAnchor.transform.localPosition;
         // Rows use the Y offset and columns use X, shifted by half the grid so index 0 is the
         // edge. The lower bound takes one extra tile and both are clamped to the grid. For
-        // example, at level 2 (4 rows) with perSize 256, mapPos.y 0 and Width 512, rows run 0 to
+        // example, at level 2 (4 rows) with perSize 256, mapPos.y 0 and Height 512, rows run 0 to
         // 3.
-        int minRow = Mathf.Max(Mathf.FloorToInt((mapPos.y - Owner.Width / 2f) / perSize + _rowCount / 2) - 1, 0);
-        int maxRow = Mathf.Min(Mathf.CeilToInt((mapPos.y + Owner.Width / 2f) / perSize + _rowCount / 2), _rowCount - 1);
-        int minCol = Mathf.Max(Mathf.FloorToInt((mapPos.x - Owner.Height / 2f) / perSize + _rowCount / 2) - 1, 0);
-        int maxCol = Mathf.Min(Mathf.CeilToInt((mapPos.x + Owner.Height / 2f) / perSize + _rowCount / 2), _rowCount - 1);
+        int minRow = Mathf.Max(Mathf.FloorToInt((mapPos.y - Owner.Height / 2f) / perSize + _rowCount / 2) - 1, 0);
+        int maxRow = Mathf.Min(Mathf.CeilToInt((mapPos.y + Owner.Height / 2f) / perSize + _rowCount / 2), _rowCount - 1);
+        int minCol = Mathf.Max(Mathf.FloorToInt((mapPos.x - Owner.Width / 2f) / perSize + _rowCount / 2) - 1, 0);
+        int maxCol = Mathf.Min(Mathf.CeilToInt((mapPos.x + Owner.Width / 2f) / perSize + _rowCount / 2), _rowCount - 1);
         if (_tiles[level] == null)
         {
             _tiles[level] = new UITexture[_rowCount, _rowCount];
