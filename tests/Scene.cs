@@ -46,6 +46,6 @@ static class Scene
 
     public static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f)
     {
-        Assert.True((expected - actual).magnitude <= tolerance, "expected " + expected + ", was " + actual);
+        Assert.True((expected - actual).magnitude <= tolerance, "expected " + expected + ", was " + actual.x + ", " + actual.y + ", " + actual.z);
     }
 }
