@@ -149,7 +149,7 @@ public class Map : MonoBehaviour
             outBoundsToDrag.y = Mathf.Clamp(outBoundsToDrag.y, -outOfMapBounds.y, outOfMapBounds.y);
             
             _mapAnchor.transform.localPosition = outBoundsToDrag;
-            // Marker layers rescale on refresh, so it follows every move.
+            // Marker layers re-place their markers on refresh, so it follows every move.
             Refresh();
         }
     }

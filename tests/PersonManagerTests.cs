@@ -63,7 +63,11 @@ public class PersonManagerTests
         Assert.Equal(-1f, rocker.Delta.y, 3);
         Assert.Equal(0f, rocker.Delta.x, 3);
         rocker.gameObject.SendMessage("OnPress", false);
-        Assert.Equal(Vector2.zero.sqrMagnitude, rocker.Delta.sqrMagnitude);
+        Assert.Equal(0f, rocker.Delta.sqrMagnitude);
+        Push(rocker, 20, 0);
+        rocker.gameObject.SetActive(false);
+        rocker.gameObject.SetActive(true);
+        Assert.Equal(0f, rocker.Delta.sqrMagnitude);
 
         rocker.Range = 0;
         Push(rocker, 20, 0);
