@@ -104,6 +104,17 @@ public class PersonManagerTests
         manager.Thaw();
         Scene.Run(2);
         Scene.Near(new Vector3(2, 0, 0), person.Velocity);
+
+        Manager();
+        Push(walk, 0, 25);
+        Scene.Run(30);
+        float height = person.transform.position.y;
+        Push(walk, 0, -25);
+        Scene.Run(25);
+        Assert.Equal(PersonController.PersonState.Move, person.State);
+        Scene.Near(new Vector3(0, 0, -1), person.Velocity);
+        Scene.Near(new Vector3(0, 0, -1), person.transform.forward);
+        Assert.Equal(height, person.transform.position.y, 3);
     }
 
     [Fact]
@@ -236,5 +247,13 @@ public class PersonManagerTests
         Engine.Frame(0.02f);
         Assert.Equal(manager.ThirdDistance, view.Distance);
         Assert.True(person.GetComponent<Renderer>().enabled);
+
+        wall.GetComponent<Collider>().isTrigger = true;
+        wall.transform.position = new Vector3(0, 1, -0.7f);
+        wall.SetActive(true);
+        Engine.Frame(0.02f);
+        Assert.True(person.GetComponent<Renderer>().enabled);
+        Scene.Run(100);
+        Assert.Equal(manager.ThirdDistance, view.Distance, 2);
     }
 }

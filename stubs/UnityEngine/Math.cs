@@ -135,7 +135,7 @@ namespace UnityEngine
             {
                 Vector3 axis = Cross(a, b);
                 if (axis.sqrMagnitude < 1e-10f)
-                    axis = Math.Abs(a.y) < 0.99f ? Cross(a, up) : Cross(a, forward);
+                    axis = Math.Abs(a.y) < 0.99f ? up : Cross(a, forward);
                 a = Quaternion.AngleAxis(Math.Min(angle, maxRadiansDelta) * Mathf.Rad2Deg, axis.normalized) * a;
             }
             return a * Mathf.MoveTowards(from, to, maxMagnitudeDelta);
