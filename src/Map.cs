@@ -143,7 +143,7 @@ public class Map : MonoBehaviour
         if (_moveEnabled && enabled)
         {
             //拖拽约束
-            var outOfMapBounds = new Vector2(Mathf.Abs(256 * Mathf.Pow(2, _level-1)-_width/2), (float)Mathf.Abs(256 * Mathf.Pow(2, _level-1) - _height / 2));
+            var outOfMapBounds = new Vector2(Mathf.Abs(_tileSize * Mathf.Pow(2, _level-1)-_width/2), (float)Mathf.Abs(_tileSize * Mathf.Pow(2, _level-1) - _height / 2));
             var outBoundsToDrag = _mapAnchor.transform.localPosition + (Vector3)delta;
             outBoundsToDrag.x = Mathf.Clamp(outBoundsToDrag.x, -outOfMapBounds.x, outOfMapBounds.x);
             outBoundsToDrag.y = Mathf.Clamp(outBoundsToDrag.y, -outOfMapBounds.y, outOfMapBounds.y);
@@ -471,6 +471,7 @@ public class Map : MonoBehaviour
             // The anchor sits at the negated map point, so the world point ends up at the view
             // center.
             _mapAnchor.transform.localPosition = -WorldToMapPoint(position);
+            Refresh();
         }
         else
         {
@@ -480,6 +481,7 @@ public class Map : MonoBehaviour
             tp.onFinished.Add(new EventDelegate(() =>
             {
                 NGUITools.Destroy(tp);
+                Refresh();
             }));
         }
     }

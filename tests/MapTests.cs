@@ -103,6 +103,11 @@ public class MapTests
         map.MoveEnabled = false;
         map.gameObject.SendMessage("OnDrag", new Vector2(-100, 0));
         Assert.Equal(512f, map.MapAnchor.transform.localPosition.x);
+
+        map.MoveEnabled = true;
+        map.TileSize = 128;
+        map.gameObject.SendMessage("OnDrag", new Vector2(5000, -5000));
+        Scene.Near(new Vector3(0, -384, 0), map.MapAnchor.transform.localPosition);
     }
 
     [Fact]
@@ -185,9 +190,12 @@ public class MapTests
         Build();
         map.PanTo(new Vector3(-30, 0, 25), true);
         Scene.Near(new Vector3(-30, 0, 25), ViewCentre());
+        Assert.Contains("(6,0)", Tiles(3));
         map.PanTo(new Vector3(40, 0, 0));
         Scene.Run(30);
         Scene.Near(new Vector3(40, 0, 0), ViewCentre());
+        Assert.Contains("(2,7)", Tiles(3));
+        Assert.DoesNotContain("(6,0)", Tiles(3));
     }
 
     [Fact]
