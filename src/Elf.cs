@@ -110,6 +110,8 @@ public class Elf : MonoBehaviour
 		set
 		{
 			_elfCamera = value;
+			if(_elfCamera != null)
+				_elfCameraTransform = _elfCamera.transform;
 		}
 		get
 		{

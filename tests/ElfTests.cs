@@ -36,10 +36,10 @@ public class ElfTests
         return stop;
     }
 
-    /// <summary>The cosine of the angle between where the elf faces and the camera at the origin.</summary>
-    static float FacingCamera(Transform elf)
+    /// <summary>The cosine of the angle between where the elf faces and the camera, at the origin unless given.</summary>
+    static float FacingCamera(Transform elf, Vector3 camera = default(Vector3))
     {
-        Vector3 forward = elf.forward, toCamera = (-elf.position).normalized;
+        Vector3 forward = elf.forward, toCamera = (camera - elf.position).normalized;
         return forward.x * toCamera.x + forward.y * toCamera.y + forward.z * toCamera.z;
     }
 
@@ -71,6 +71,17 @@ public class ElfTests
         Scene.Run(10);
         Assert.False(elf.gameObject.activeSelf);
         Assert.Equal(new[] { "showed", "hided" }, events);
+
+        Camera other = new GameObject("Other").AddComponent<Camera>();
+        other.transform.position = new Vector3(30, 0, 0);
+        other.transform.rotation = Quaternion.Euler(0, -90, 0);
+        elf.ElfCamera = other;
+        elf.Show();
+        Scene.Run(80);
+        Scene.Near(other.ViewportToWorldPoint(elf.Offset), elf.transform.position);
+        before = FacingCamera(elf.transform, other.transform.position);
+        Scene.Run(100);
+        Assert.True(FacingCamera(elf.transform, other.transform.position) > before + 0.1f);
     }
 
     [Fact]

@@ -117,9 +117,12 @@ public class LoadingTests
         LoadController.Instance.Load(dir + "/a.png", o => answered = true, p => { });
         LoadController.Instance.Free(dir + "/a.png");
         LoadController.Instance.Load(dir + "/none.png", o => missing = o, p => { });
+        Object folder = new Texture2D(1, 1);
+        LoadController.Instance.Load(dir, o => folder = o, p => { });
         Scene.Run(3);
         Assert.False(answered);
         Assert.Null(missing);
+        Assert.Null(folder);
     }
 
     [Fact]

@@ -139,7 +139,7 @@ namespace UnityEngine
             {
                 bytes = File.ReadAllBytes(path);
             }
-            catch (IOException e)
+            catch (System.Exception e)
             {
                 error = e.Message;
             }
