@@ -389,7 +389,8 @@ public class PersonManager : MonoBehaviour
         // triggers are ignored.
         if (Physics.Raycast(_cameraController.Location, -_cameraController.transform.forward, out hit, _thirdDistance, _occlusionMask) && !hit.collider.isTrigger)
             distance = hit.distance - 0.2f;
-        // If nothing, or only a trigger, was hit the camera eases back to the full third person distance.
+        // If nothing, or only a trigger, was hit the camera eases back to the full third person
+        // distance.
         if (distance > _thirdDistance || hit.collider == null || hit.collider.isTrigger)
             _cameraController.SmoothToDistance(_thirdDistance, 4f);
         else
