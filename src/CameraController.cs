@@ -275,13 +275,20 @@ public class CameraController : MonoBehaviour
 	/// </summary>
 	private void Zoom()
 	{		
-		// Unlike Move and Rotate, the FOV step has no clamp. It can overshoot by up to one step,
-		// which the 0.001 band then leaves in place. For example, at speed 10 and 0.02 s per
-		// frame, the step is 0.2.
+		// As in Move and Rotate, the FOV step stops at the target. For example, at speed 10 and
+		// 0.02 s per frame, the step is 0.2.
 		if(_fov - _targetFOV > 0.001F)
+		{
 			_fov -= Time.deltaTime * _fovSpeed;
+			if(_fov < _targetFOV)
+				_fov = _targetFOV;
+		}
 		else if(_fov - _targetFOV < -0.001F)
+		{
 			_fov += Time.deltaTime * _fovSpeed;
+			if(_fov > _targetFOV)
+				_fov = _targetFOV;
+		}
 		
 		camera.fieldOfView = Mathf.SmoothDamp(camera.fieldOfView, _fov, ref _fovVelocity, 0.4F);
 	}

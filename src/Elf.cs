@@ -547,9 +547,9 @@ public class Elf : MonoBehaviour
 		_followEnabled = false;
 		_lookAtEnabled = false;
 
-		// Any earlier Park tween is stopped by name so that two MoveTo tweens do not fight over
-		// the position.
-		iTween.StopByName("Park");
+		// Any earlier Park tween of this creature is stopped by name so that two MoveTo tweens do
+		// not fight over the position.
+		iTween.StopByName(gameObject, "Park");
 
 		//播放移动动画
 		if(_moveAnimation != null  && !animation.IsPlaying("Move"))
@@ -571,7 +571,7 @@ public class Elf : MonoBehaviour
 		// already parked. Otherwise it is a no-op every raycast miss.
 		if(!_followEnabled)
 		{
-			iTween.StopByName("Park");
+			iTween.StopByName(gameObject, "Park");
 
 			_lookAtEnabled = true;
 			_followEnabled = true;

@@ -369,9 +369,9 @@ public class Map : MonoBehaviour
     public void ZoomTo(int level)
     {
         level = Mathf.Clamp(level, _minLevel, _maxLevel);
-        // A TweenScale on this object blocks the zoom, but the tweens below run on the tile node,
-        // so zooms are not blocked while one is in flight.
-        if (_level == level || !_zoomEnabled|| GetComponent<TweenScale>() != null || !enabled)
+        // A TweenScale on the tile node, where the tweens below run, blocks the zoom while one is
+        // in flight.
+        if (_level == level || !_zoomEnabled|| _tileLayersNode.GetComponent<TweenScale>() != null || !enabled)
             return;
 
         var scale = Mathf.Pow(2, level);
@@ -475,9 +475,8 @@ public class Map : MonoBehaviour
         }
         else
         {
-            // The tween moves to a world position, so the map-local target goes through
-            // TransformPoint first.
-            var tp = TweenPosition.Begin(_mapAnchor, 0.5f, transform.TransformPoint(-WorldToMapPoint(position)));
+            // The tween moves the anchor's local position to the same target.
+            var tp = TweenPosition.Begin(_mapAnchor, 0.5f, -WorldToMapPoint(position));
             tp.onFinished.Add(new EventDelegate(() =>
             {
                 NGUITools.Destroy(tp);

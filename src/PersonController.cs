@@ -178,6 +178,8 @@ public class PersonController : MonoBehaviour
     /// </summary>
     void Move()
     {
+        // Accelerated moves at twice the stored horizontal velocity.
+        float speedScale = 1;
         //速度判定
         if (Mathf.Approximately(_velocity.x, 0) && Mathf.Approximately(_velocity.z, 0))
         {
@@ -236,10 +238,7 @@ public class PersonController : MonoBehaviour
 
                 break;
             case PersonState.Accelerated:
-                // Doubles the stored velocity on every frame in this state, so it keeps growing
-                // unless the caller resets it each frame.
-                _velocity.x *= 2;
-                _velocity.z *= 2;
+                speedScale = 2;
 
                 //跳跃事件判定
                 if (!_characterController.isGrounded && _gravityEnabled)
@@ -286,7 +285,7 @@ public class PersonController : MonoBehaviour
             transform.rotation = Quaternion.LookRotation(new Vector3(_velocity.x, 0, _velocity.z));
         }
         //移动角色
-        _characterController.Move(_velocity * Time.deltaTime);
+        _characterController.Move(new Vector3(_velocity.x * speedScale, _velocity.y, _velocity.z * speedScale) * Time.deltaTime);
     }
     /// <summary>
     /// 状态转移

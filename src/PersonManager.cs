@@ -251,6 +251,12 @@ public class PersonManager : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        if (_cameraController != null)
+            _cameraController.OnRotated -= OcclusionDetection;
+    }
+
     private void Update()
     {
         if (_personControllable)
@@ -304,9 +310,9 @@ public class PersonManager : MonoBehaviour
         if (Input.touchCount >= 2 && UICamera.touchCount == 0)
         {
             Touch[] touches = Input.touches;
-            // Uses squared magnitudes, so the zoom step grows with the square of finger speed,
-            // scaled by _zoomSpeed.
-            float deltaDistance = (touches[1].deltaPosition - touches[0].deltaPosition).sqrMagnitude;
+            // The zoom step is the pixels the fingers moved against each other times _zoomSpeed,
+            // scaled by the frame time.
+            float deltaDistance = (touches[1].deltaPosition - touches[0].deltaPosition).magnitude * Time.deltaTime;
             float nowDistance = (touches[0].position - touches[1].position).sqrMagnitude;
             float lastDistance = (touches[0].position + touches[0].deltaPosition - touches[1].position - touches[1].deltaPosition).sqrMagnitude;
             // Which direction FOV moves depends on whether the finger distance now is smaller than
@@ -460,6 +466,7 @@ public class PersonManager : MonoBehaviour
                 _personController.Velocity = new Vector3(0, -1000, 0);
                 foreach (Renderer currentRender in _personController.GetComponentsInChildren<Renderer>())
                     currentRender.enabled = true;
+                _meshHided = false;
                 if (immediately)
                 {
                     _cameraController.Location = _personController.transform.position;

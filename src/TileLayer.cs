@@ -77,19 +77,20 @@ public class TileLayer : BaseLayer
                         _tiles[level][i, j].MakePixelPerfect();
                         _tiles[level][i, j].mainTexture.wrapMode = TextureWrapMode.Clamp;
                         _tiles[level][i, j].enabled = true;
+                        if (OnTileLoaded != null)
+                            OnTileLoaded(_tiles[level][i, j].cachedGameObject);
                     }
-                    if (OnTileLoaded != null)
-                        OnTileLoaded(_tiles[level][i, j].cachedGameObject);
                 }
                 else
                 {
-                    NGUITools.Destroy(_tiles[level][i, j].gameObject);
+                    if (_tiles[level][i, j] != null)
+                        NGUITools.Destroy(_tiles[level][i, j].gameObject);
                     if (OnTileLoaded != null)
                         OnTileLoaded(null);
                 }
             }, progress =>
             {
-                if (OnTileLoading != null)
+                if (OnTileLoading != null && _tiles[level][i, j] != null)
                     OnTileLoading(_tiles[level][i, j].cachedGameObject, progress);
             });
     }

@@ -152,7 +152,9 @@ public class ElfTests
         Scene.Run(2);
         Assert.Null(elf.CurrentStopPoint);
         target.transform.position = new Vector3(10, 0, 0);
-        Scene.Run(60);
+        Scene.Run(5);
+        new GameObject("Other").AddComponent<Elf>().Park(elsewhere);
+        Scene.Run(55);
         Assert.Equal(stop, elf.CurrentStopPoint);
         Scene.Near(stop.transform.position, elf.transform.position);
         target.transform.position = Vector3.zero;

@@ -188,6 +188,9 @@ public class MapTests
     public void PanBringsTheWorldPointToTheCentre()
     {
         Build();
+        // Under a UI root's scale, as NGUI sets it: one local unit a pixel.
+        ui.orthographicSize = 1;
+        map.transform.localScale = Vector3.one * (2f / Screen.height);
         map.PanTo(new Vector3(-30, 0, 25), true);
         Scene.Near(new Vector3(-30, 0, 25), ViewCentre());
         Assert.Contains("(6,0)", Tiles(3));

@@ -187,10 +187,12 @@ public class PersonManagerTests
         Assert.Equal(60f, view.FOV);
         UICamera.touchCount = 0;
         Engine.Frame(0.02f);
-        Assert.Equal(50f, view.FOV);
+        Assert.Equal(58.8f, view.FOV, 3);
         Input.touches[0].deltaPosition = new Vector2(1, 0);
         Input.touches[1].deltaPosition = new Vector2(-1, 0);
         Engine.Frame(0.02f);
+        Assert.Equal(60f, view.FOV, 3);
+        Scene.Run(20);
         Assert.Equal(70f, view.FOV);
     }
 

@@ -42,8 +42,9 @@ public class PersonTests
         Engine.Frame(0.1f);
         Assert.Equal(PersonController.PersonState.Accelerated, person.State);
         Assert.True(person.animation.IsPlaying("run"));
-        Engine.Frame(0.1f);
-        Assert.Equal(2f, person.Velocity.x);
+        Scene.Run(3, 0.1f);
+        Assert.Equal(1f, person.Velocity.x);
+        Assert.Equal(0.8f, person.transform.position.x, 3);
         person.IsAccelerated = false;
         Engine.Frame(0.1f);
         Assert.Equal(PersonController.PersonState.Move, person.State);

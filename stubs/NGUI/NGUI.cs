@@ -167,13 +167,13 @@ public class TweenScale : UITweener
     }
 }
 
-/// <summary>Moves its object to a world position.</summary>
+/// <summary>Moves its object to a local position.</summary>
 public class TweenPosition : UITweener
 {
     protected override Vector3 value
     {
-        get { return transform.position; }
-        set { transform.position = value; }
+        get { return transform.localPosition; }
+        set { transform.localPosition = value; }
     }
 
     public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)

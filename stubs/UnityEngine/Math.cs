@@ -25,6 +25,11 @@ namespace UnityEngine
             get { return x * x + y * y; }
         }
 
+        public float magnitude
+        {
+            get { return (float)Math.Sqrt(sqrMagnitude); }
+        }
+
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }

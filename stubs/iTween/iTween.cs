@@ -1,5 +1,5 @@
 // Small working replacement of the iTween plug-in: MoveTo tweens over Engine frames, LookUpdate steps,
-// and stopping tweens by object or name.
+// and stopping tweens by object, or by object and name.
 using System;
 using System.Collections;
 using System.Linq;
@@ -88,11 +88,10 @@ public class iTween : MonoBehaviour
             now.y + Mathf.DeltaAngle(now.y, goal.y) * step, now.z + Mathf.DeltaAngle(now.z, goal.z) * step);
     }
 
-    public static void StopByName(string name)
+    public static void StopByName(GameObject target, string name)
     {
-        foreach (GameObject go in Engine.objects.ToArray())
-            foreach (iTween tween in go.components.OfType<iTween>().Where(tw => tw._name == name && tw.enabled))
-                tween.Halt();
+        foreach (iTween tween in target.components.OfType<iTween>().Where(tw => tw._name == name && tw.enabled).ToArray())
+            tween.Halt();
     }
 
     public static void Stop(GameObject target)
