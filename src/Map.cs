@@ -143,7 +143,7 @@ public class Map : MonoBehaviour
         if (_moveEnabled && enabled)
         {
             //拖拽约束
-            var outOfMapBounds = new Vector2(Mathf.Abs(_tileSize * Mathf.Pow(2, _level-1)-_width/2), (float)Mathf.Abs(_tileSize * Mathf.Pow(2, _level-1) - _height / 2));
+            var outOfMapBounds = new Vector2(Mathf.Abs(_tileSize * Mathf.Pow(2, _level-1)-_width/2), Mathf.Abs(_tileSize * Mathf.Pow(2, _level-1) - _height / 2));
             var outBoundsToDrag = _mapAnchor.transform.localPosition + (Vector3)delta;
             outBoundsToDrag.x = Mathf.Clamp(outBoundsToDrag.x, -outOfMapBounds.x, outOfMapBounds.x);
             outBoundsToDrag.y = Mathf.Clamp(outBoundsToDrag.y, -outOfMapBounds.y, outOfMapBounds.y);
@@ -188,8 +188,8 @@ public class Map : MonoBehaviour
     /// </summary>
     private void OnClick()
     {
-        var num = Time.realtimeSinceStartup;
-        if (_lastClickTime + 0.35 < num || !_isClicke)
+        var clickTime = Time.realtimeSinceStartup;
+        if (_lastClickTime + 0.35 < clickTime || !_isClicke)
         {
             if (MapClicked != null)
             {
@@ -206,7 +206,7 @@ public class Map : MonoBehaviour
         }
         // Updated on every click, so three quick clicks give a click, a double click, then a click
         // again.
-        _lastClickTime = num;
+        _lastClickTime = clickTime;
     }
     /// <summary>
     /// Delay matches the double-click window, so the single click fires only if no second click
@@ -495,10 +495,10 @@ public class Map : MonoBehaviour
     {
         // With TileSize 256, level 3 and a scene size of 512, one world unit is 256*4/512 = 2
         // pixels.
-        var detaScale = Mathf.Pow(2, _level - 1) * _tileSize / _sceneSize;
+        var pixelsPerUnit = Mathf.Pow(2, _level - 1) * _tileSize / _sceneSize;
         var toMapPoint = screenPosition - (Vector2)UICamera.currentCamera.WorldToScreenPoint(_mapAnchor.transform.position);
 
-        var toWorldPoint = (Vector3)(toMapPoint) / detaScale;
+        var toWorldPoint = (Vector3)(toMapPoint) / pixelsPerUnit;
         toWorldPoint.x += _sceneCenterPosition.x;
         toWorldPoint.z = toWorldPoint.y + _sceneCenterPosition.z;
         toWorldPoint.y = 0;
@@ -507,28 +507,26 @@ public class Map : MonoBehaviour
     }
     private Vector2 WorldToScreenPoint(Vector3 worldPosition)
     {
-        var detaScale = Mathf.Pow(2, _level) * _tileSize / _sceneSize;
+        var pixelsPerUnit = Mathf.Pow(2, _level) * _tileSize / _sceneSize;
         
-        var v2 = new Vector2((worldPosition.x - _sceneCenterPosition.x) * detaScale, (worldPosition.z - _sceneCenterPosition.y) * detaScale);
-        var v3 = (Vector2)UICamera.currentCamera.WorldToScreenPoint(_mapAnchor.transform.position) + v2;
-
-        return v3;
+        var mapOffset = new Vector2((worldPosition.x - _sceneCenterPosition.x) * pixelsPerUnit, (worldPosition.z - _sceneCenterPosition.y) * pixelsPerUnit);
+        return (Vector2)UICamera.currentCamera.WorldToScreenPoint(_mapAnchor.transform.position) + mapOffset;
     }
     /// <summary>
     /// Inverse of MapToWorldPoint; world z goes into map y, and map z is always 0.
     /// </summary>
     public Vector3 WorldToMapPoint(Vector3 worldPosition)
     {
-        var detaScale = Mathf.Pow(2, _level - 1) * _tileSize / _sceneSize;
-        var toMapPoint = detaScale * (worldPosition - _sceneCenterPosition);
+        var pixelsPerUnit = Mathf.Pow(2, _level - 1) * _tileSize / _sceneSize;
+        var toMapPoint = pixelsPerUnit * (worldPosition - _sceneCenterPosition);
         toMapPoint.y = toMapPoint.z;
         toMapPoint.z = 0;
         return toMapPoint;
     }
     public Vector3 MapToWorldPoint(Vector3 mapPosition)
     {
-        var detaScale =  _sceneSize / (Mathf.Pow(2, _level - 1) * _tileSize);
-        var toWorldPoint = detaScale * mapPosition;
+        var unitsPerPixel =  _sceneSize / (Mathf.Pow(2, _level - 1) * _tileSize);
+        var toWorldPoint = unitsPerPixel * mapPosition;
         toWorldPoint.x += _sceneCenterPosition.x;
         toWorldPoint.z = toWorldPoint.y + _sceneCenterPosition.z;
         // Map z is passed through as world y.
