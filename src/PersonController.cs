@@ -41,13 +41,13 @@ public class PersonController : MonoBehaviour
     {
         // The slot index matches the PersonState value, so ChangeState can look up the clip by
         // state.
-        get { return _animationClips[0]; }
+        get { return _animationClips[(int)PersonState.Idel]; }
         set
         {
-            _animationClips[0] = value;
+            _animationClips[(int)PersonState.Idel] = value;
             // The clip is registered under its own name so CrossFade can find it; a null value
             // will throw here.
-            animation.AddClip(_animationClips[0], _animationClips[0].name);
+            animation.AddClip(_animationClips[(int)PersonState.Idel], _animationClips[(int)PersonState.Idel].name);
         }
     }
     /// <summary>
@@ -55,11 +55,11 @@ public class PersonController : MonoBehaviour
     /// </summary>
     public AnimationClip MoveAnimation
     {
-        get { return _animationClips[1]; }
+        get { return _animationClips[(int)PersonState.Move]; }
         set
         {
-            _animationClips[1] = value;
-            animation.AddClip(_animationClips[1], _animationClips[1].name);
+            _animationClips[(int)PersonState.Move] = value;
+            animation.AddClip(_animationClips[(int)PersonState.Move], _animationClips[(int)PersonState.Move].name);
         }
     }
     /// <summary>
@@ -67,11 +67,11 @@ public class PersonController : MonoBehaviour
     /// </summary>
     public AnimationClip AccelerateAnimation
     {
-        get { return _animationClips[2]; }
+        get { return _animationClips[(int)PersonState.Accelerated]; }
         set
         {
-            _animationClips[2] = value;
-            animation.AddClip(_animationClips[2], _animationClips[2].name);
+            _animationClips[(int)PersonState.Accelerated] = value;
+            animation.AddClip(_animationClips[(int)PersonState.Accelerated], _animationClips[(int)PersonState.Accelerated].name);
         }
     }
     /// <summary>
@@ -79,11 +79,11 @@ public class PersonController : MonoBehaviour
     /// </summary>
     public AnimationClip JumpAnimation
     {
-        get { return _animationClips[3]; }
+        get { return _animationClips[(int)PersonState.Jump]; }
         set
         {
-            _animationClips[3] = value;
-            animation.AddClip(_animationClips[3], _animationClips[3].name);
+            _animationClips[(int)PersonState.Jump] = value;
+            animation.AddClip(_animationClips[(int)PersonState.Jump], _animationClips[(int)PersonState.Jump].name);
         }
     }
     #endregion
