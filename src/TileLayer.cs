@@ -160,57 +160,57 @@ public class TileLayer : BaseLayer
         UITexture[] tiles = transform.GetComponentsInChildren<UITexture>();
         foreach (UITexture t in tiles)
         {
-            int tmplevel = Convert.ToInt32(t.transform.parent.name);
+            int tileLevel = Convert.ToInt32(t.transform.parent.name);
             string[] pos = t.name.Split(',');
-            int x = Convert.ToInt32(pos[0].Substring(1));
-            int y = Convert.ToInt32(pos[1].Substring(0, pos[1].Length - 1));
+            int row = Convert.ToInt32(pos[0].Substring(1));
+            int col = Convert.ToInt32(pos[1].Substring(0, pos[1].Length - 1));
             // Tiles more than one level away from the current level are dropped at once.
-            if (tmplevel + 1 < level || tmplevel - 1 > level)
+            if (tileLevel + 1 < level || tileLevel - 1 > level)
             {
                 NGUITools.Destroy(t.gameObject);
-                LoadController.Instance.Free(_tilePath + tmplevel + "/" + (x * Mathf.Pow(2, tmplevel) + y) + ".png");
+                LoadController.Instance.Free(_tilePath + tileLevel + "/" + (row * Mathf.Pow(2, tileLevel) + col) + ".png");
                 continue;
             }
 
-            if (tmplevel == level)
+            if (tileLevel == level)
             {
-                if (x > maxRow || x < minRow || y > maxCol || y < minCol)
+                if (row > maxRow || row < minRow || col > maxCol || col < minCol)
                 {
                     NGUITools.Destroy(t.gameObject);
-                    LoadController.Instance.Free(_tilePath + tmplevel + "/" + (x * Mathf.Pow(2, tmplevel) + y) + ".png");
+                    LoadController.Instance.Free(_tilePath + tileLevel + "/" + (row * Mathf.Pow(2, tileLevel) + col) + ".png");
                 }
                 continue;
             }
 
-            if (tmplevel + 1 == level)
+            if (tileLevel + 1 == level)
             {
-                // A coarser tile stays until every visible child among (2x..2x+1, 2y..2y+1) has
-                // loaded, so no gap shows while they are loading.
-                if (x * 2 <= maxRow && x * 2 >= minRow && y * 2 <= maxCol && y * 2 >= minCol
-                    && (_tiles[level][x * 2, y * 2] == null || !_tiles[level][x * 2, y * 2].enabled))
+                // A coarser tile stays until every visible child among (2row..2row+1,
+                // 2col..2col+1) has loaded, so no gap shows while they are loading.
+                if (row * 2 <= maxRow && row * 2 >= minRow && col * 2 <= maxCol && col * 2 >= minCol
+                    && (_tiles[level][row * 2, col * 2] == null || !_tiles[level][row * 2, col * 2].enabled))
                     continue;
-                if (x * 2 <= maxRow && x * 2 >= minRow && y * 2 + 1 <= maxCol && y * 2 + 1 >= minCol
-                    && (_tiles[level][x * 2, y * 2 + 1] == null || !_tiles[level][x * 2, y * 2 + 1].enabled))
+                if (row * 2 <= maxRow && row * 2 >= minRow && col * 2 + 1 <= maxCol && col * 2 + 1 >= minCol
+                    && (_tiles[level][row * 2, col * 2 + 1] == null || !_tiles[level][row * 2, col * 2 + 1].enabled))
                     continue;
-                if (x * 2 + 1 <= maxRow && x * 2 + 1 >= minRow && y * 2 <= maxCol && y * 2 >= minCol
-                    && (_tiles[level][x * 2 + 1, y * 2] == null || !_tiles[level][x * 2 + 1, y * 2].enabled))
+                if (row * 2 + 1 <= maxRow && row * 2 + 1 >= minRow && col * 2 <= maxCol && col * 2 >= minCol
+                    && (_tiles[level][row * 2 + 1, col * 2] == null || !_tiles[level][row * 2 + 1, col * 2].enabled))
                     continue;
-                if (x * 2 + 1 <= maxRow && x * 2 + 1 >= minRow && y * 2 + 1 <= maxCol && y * 2 + 1 >= minCol
-                    && (_tiles[level][x * 2 + 1, y * 2 + 1] == null || !_tiles[level][x * 2 + 1, y * 2 + 1].enabled))
+                if (row * 2 + 1 <= maxRow && row * 2 + 1 >= minRow && col * 2 + 1 <= maxCol && col * 2 + 1 >= minCol
+                    && (_tiles[level][row * 2 + 1, col * 2 + 1] == null || !_tiles[level][row * 2 + 1, col * 2 + 1].enabled))
                     continue;
                 NGUITools.Destroy(t.gameObject);
-                LoadController.Instance.Free(_tilePath + tmplevel + "/" + (x * Mathf.Pow(2, tmplevel) + y) + ".png");
+                LoadController.Instance.Free(_tilePath + tileLevel + "/" + (row * Mathf.Pow(2, tileLevel) + col) + ".png");
             }
             else
             {
                 // A finer tile stays until its visible parent on the current level has loaded.
-                int parentX = x / 2;
-                int parentY = y / 2;
-                if (parentX <= maxRow && parentX >= minRow && parentY <= maxCol && parentY >= minCol
-                    && (_tiles[level][parentX, parentY] == null || !_tiles[level][parentX, parentY].enabled))
+                int parentRow = row / 2;
+                int parentCol = col / 2;
+                if (parentRow <= maxRow && parentRow >= minRow && parentCol <= maxCol && parentCol >= minCol
+                    && (_tiles[level][parentRow, parentCol] == null || !_tiles[level][parentRow, parentCol].enabled))
                     continue;
                 NGUITools.Destroy(t.gameObject);
-                LoadController.Instance.Free(_tilePath + tmplevel + "/" + (x * Mathf.Pow(2, tmplevel) + y) + ".png");
+                LoadController.Instance.Free(_tilePath + tileLevel + "/" + (row * Mathf.Pow(2, tileLevel) + col) + ".png");
             }
         }
     }
