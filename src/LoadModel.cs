@@ -38,7 +38,7 @@ public class LoadModel : MonoBehaviour
                 // A null result still destroys the placeholder, so a failed load leaves nothing in
                 // the scene.
                 if (o != null)
-                    Instantiate(o as Object);
+                    Instantiate(o);
                 Destroy(gameObject);
             }, t =>
             {
